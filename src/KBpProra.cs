@@ -1,0 +1,572 @@
+using KBpProraBD.ServiceReference;
+using KactusDiscovery;
+using System;
+using System.Runtime.InteropServices;
+
+namespace KBpProraBD
+{
+    /// <summary>
+    /// AutoDual exposes the class members straight to late- and early-bound COM clients; the Guid
+    /// and ProgId must stay fixed or registered clients lose the class.
+    /// </summary>
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [Guid("E7FF8F29-BC19-4037-BC14-F3C13F1052CB")]
+    [ProgId("KBpProraBD.KBpProra")]
+    [ComVisible(true)]
+    public class KBpProra : IKBpProra, Midas.IAppServer, IDisposable
+    {
+        private IKBpProraWCF com;
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+        private string g_valueA;
+        private string g_valueB;
+        /// <summary>
+        /// Text shown to the COM client when a call fails for a timeout or lost connection and is
+        /// not retried.
+        /// </summary>
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        #region Midas.IAppServer Members
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+
+            try
+            {
+
+                var obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref  OwnerData);
+                if (obj == null)
+                    return DBNull.Value;
+                return obj;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                // A communication fault rebuilds the channel and logs in again with the stored
+                // credentials, then retries once; a second failure is not caught here and reaches
+                // the caller as it is.
+                InicializaServer();
+                var obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref  OwnerData);
+                if (obj == null)
+                    return DBNull.Value;
+                return obj;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                var obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref  OwnerData);
+                if (obj == null)
+                    return DBNull.Value;
+                return obj;
+            }
+            catch (Exception ex)
+            {
+                // The exception's type name is put before the message so the client can tell a
+                // local failure from a service fault, whose message is passed through alone.
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            // A null command text is sent as an empty string.
+            if (CommandText == null)
+                CommandText = "";
+            if (Params is DBNull)
+                Params = "";
+            // The service takes Params as object[], so a single COM value is wrapped in a
+            // one-element array; a DBNull has already become "" at this point, so it travels as
+            // [""].
+            object[] TempParams;
+            if (Params is object[] && !(Params is DBNull))
+                TempParams = (object[])Params;
+            else
+            {
+                TempParams = new object[1];
+                TempParams[0] = Params;
+            }
+            try
+            {
+                var temp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref TempParams, ref OwnerData);
+                // Params is reset to "" on success, so the service's ref result for Params never
+                // reaches the COM caller.
+                Params = "";
+                return temp;
+
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                InicializaServer();
+                var temp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref TempParams, ref OwnerData);
+                Params = "";
+                return temp;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                var temp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref TempParams, ref OwnerData);
+                Params = "";
+                return temp;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+
+        }
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+
+            object[] obj;
+            // Any non-DBNull Data must already be an object array; another type throws
+            // InvalidCastException inside no try and is not turned into a COMException.
+            if (!(Data is DBNull))
+                obj = (object[])Data;
+            else
+            {
+                obj = new object[1];
+                obj[0] = "";
+            }
+            try
+            {
+                return com.AS_DataRequest(ProviderName, obj);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_DataRequest(ProviderName, obj);
+            }
+            catch (TimeoutException ex)
+            {
+
+                // Timeouts here are reported with the fixed inactivity text rather than retried.
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return com.AS_GetProviderNames();
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_GetProviderNames();
+            }
+            catch (TimeoutException ex)
+            {
+
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException ex)
+            {
+
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException ex)
+            {
+
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+
+                // Unlike the other Midas members, Execute never reconnects: any fault goes back as
+                // a COMException.
+                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+
+                throw new COMException(ex.Message);
+            }
+            catch (TimeoutException ex)
+            {
+
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+        #endregion
+
+        #region IKBpProra Members
+
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // The login input is stored before the call so InicializaServer can replay it
+                // later, even if this attempt fails.
+                g_data_in = p_data_in;
+                var pDataIN = (object[])p_data_in;
+                object[] pDataOUT;
+                var jj = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                p_data_out = pDataOUT;
+                return jj;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                // Connection faults during login are not retried, since InicializaServer itself
+                // calls ProgramLogin; the caller gets 0 and the fault text instead of an
+                // exception.
+                p_data_out = 0;
+                p_txtError = ex.Message;
+                return 0;
+            }
+            catch (TimeoutException ex)
+            {
+                p_data_out = 0;
+                p_txtError = ex.Message;
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.Message);
+            }
+        }
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] pDataIN_;
+            // DBNull from the client becomes a one-element array holding "", which the service
+            // accepts as empty input.
+            if (pDataIN is DBNull)
+            {
+                pDataIN_ = new object[1];
+                pDataIN_[0] = "";
+            }
+            else
+                pDataIN_ = (object[])pDataIN;
+            try
+            {
+                object[] pDataOUT_;
+                var jj = com.Generic(pDataIN_, out pDataOUT_);
+                pDataOUT = pDataOUT_;
+                return jj;
+            }
+             catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {           
+                return com.BuscarFechaServidor();
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {                
+                com.ActualizarSalidas(pStCodProg);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+        
+        public void BuscarPathProgramaArreglo(object pArrPrograma, String pStParams, String pStTipUsua, String pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] pArrPrograma_ = (object[])pArrPrograma;
+                object[] _pDataOUT;
+                com.BuscarPathProgramaArreglo(pArrPrograma_, pStParams, pStTipUsua, pStCodUsua, out _pDataOUT);
+                pDataOUT = _pDataOUT;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+        
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                object[] pDataIN_ = (object[])pDataIN;
+
+                var jj = com.GenerarRMT(pDataIN_);
+
+                return jj;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+
+        }
+        
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] pDataIN_ = (object[])pDataIN;
+                com.AsignaEmpresa(pDataIN_);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            try
+            {
+                object[] pDataIN_ = (object[])pDataIN;
+                object[] _pDataOUT;
+                var jj = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
+                pDataOUT = _pDataOUT;
+                return jj;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                // The input is cast again because the copy made inside the try block is out of
+                // scope here.
+                InicializaServer();
+                object[] pDataIN_ = (object[])pDataIN;
+                object[] _pDataOUT;
+                var jj = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
+                pDataOUT = _pDataOUT;
+                return jj;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                object[] pDataIN_ = (object[])pDataIN;
+                object[] _pDataOUT;
+                var jj = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
+                pDataOUT = _pDataOUT;
+                return jj;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// Reconnects with the endpoint values last given to Set_Appserver and replays the last
+        /// login input. Set_Appserver and a successful ProgramLogin must have run first, or the
+        /// retry runs with null values.
+        /// </summary>
+        private void InicializaServer()
+        {
+            Set_Appserver(g_valueA, g_valueB);
+            // A login result of 1 is taken as failure and raised with the service's error text, so
+            // the pending retry never runs.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+                throw new COMException(g_Txterror);
+        }
+
+        /// <summary>
+        /// Every call opens a new channel and keeps the values for later reconnects; the channel it
+        /// replaces is not closed.
+        /// </summary>
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            g_valueA = valueA;
+            g_valueB = valueB;
+            com = new ServiceWrapper<IKBpProraWCF>(valueA, valueB).Channel;
+        }
+        void OnChannelFaulted(object sender, EventArgs e)
+        {
+
+        }
+        public void Dispose()
+        {
+            if (com != null)
+            {
+                // A faulted WCF channel throws on Close, so it must be aborted instead.
+                if (((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
+                {
+                    ((System.ServiceModel.IClientChannel)com).Abort();
+
+                }
+                else
+                {
+                    ((System.ServiceModel.IClientChannel)com).Close();
+
+                }
+            }
+
+        }
+    }
+}
