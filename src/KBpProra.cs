@@ -531,20 +531,24 @@ namespace KBpProraBD
         {
             Set_Appserver(g_valueA, g_valueB);
             // A login result of 1 is taken as failure and raised with the service's error text, so
-            // the pending retry never runs.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // the pending retry never runs. A login that does not reach the service gives 0 with 0
+            // in place of the data out, and is raised the same way with the fault text.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
         /// Every call opens a new channel and keeps the values for later reconnects; the channel it
-        /// replaces is not closed.
+        /// replaces is aborted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            var previous = com;
             com = new ServiceWrapper<IKBpProraWCF>(valueA, valueB).Channel;
+            if (previous != null)
+                ((System.ServiceModel.IClientChannel)previous).Abort();
         }
         void OnChannelFaulted(object sender, EventArgs e)
         {
