@@ -19,8 +19,8 @@ namespace KBpProraBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Text shown to the COM client when a call fails for a timeout or lost connection and is
         /// not retried.
@@ -286,9 +286,9 @@ namespace KBpProraBD
                 g_data_in = p_data_in;
                 var pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                var jj = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                var result = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
-                return jj;
+                return result;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -330,9 +330,9 @@ namespace KBpProraBD
             try
             {
                 object[] pDataOUT_;
-                var jj = com.Generic(pDataIN_, out pDataOUT_);
+                var result = com.Generic(pDataIN_, out pDataOUT_);
                 pDataOUT = pDataOUT_;
-                return jj;
+                return result;
             }
              catch (System.ServiceModel.FaultException ex)
             {
@@ -433,9 +433,9 @@ namespace KBpProraBD
             {
                 object[] pDataIN_ = (object[])pDataIN;
 
-                var jj = com.GenerarRMT(pDataIN_);
+                var result = com.GenerarRMT(pDataIN_);
 
-                return jj;
+                return result;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -487,9 +487,9 @@ namespace KBpProraBD
             {
                 object[] pDataIN_ = (object[])pDataIN;
                 object[] _pDataOUT;
-                var jj = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
+                var result = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
                 pDataOUT = _pDataOUT;
-                return jj;
+                return result;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -502,18 +502,18 @@ namespace KBpProraBD
                 InicializaServer();
                 object[] pDataIN_ = (object[])pDataIN;
                 object[] _pDataOUT;
-                var jj = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
+                var result = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
                 pDataOUT = _pDataOUT;
-                return jj;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
                 object[] pDataIN_ = (object[])pDataIN;
                 object[] _pDataOUT;
-                var jj = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
+                var result = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
                 pDataOUT = _pDataOUT;
-                return jj;
+                return result;
             }
             catch (Exception ex)
             {
@@ -529,7 +529,7 @@ namespace KBpProraBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A login result of 1 is taken as failure and raised with the service's error text, so
             // the pending retry never runs. A login that does not reach the service gives 0 with 0
             // in place of the data out, and is raised the same way with the fault text.
@@ -541,12 +541,12 @@ namespace KBpProraBD
         /// Every call opens a new channel and keeps the values for later reconnects; the channel it
         /// replaces is aborted.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             var previous = com;
-            com = new ServiceWrapper<IKBpProraWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKBpProraWCF>(host, port).Channel;
             if (previous != null)
                 ((System.ServiceModel.IClientChannel)previous).Abort();
         }

@@ -9,14 +9,14 @@ using System.Xml;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a channel of contract T to the application server at net.tcp://valueA:valueB/T.
+    /// Opens a channel of contract T to the application server at net.tcp://host:port/T.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             KnownTypesOperationBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
