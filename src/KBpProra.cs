@@ -284,9 +284,8 @@ namespace KBpProraBD
                 // The login input is stored before the call so InicializaServer can replay it
                 // later, even if this attempt fails.
                 g_data_in = p_data_in;
-                var pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                var result = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                var result = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return result;
             }
@@ -404,9 +403,8 @@ namespace KBpProraBD
         {
             try
             {
-                object[] pArrPrograma_ = (object[])pArrPrograma;
                 object[] _pDataOUT;
-                com.BuscarPathProgramaArreglo(pArrPrograma_, pStParams, pStTipUsua, pStCodUsua, out _pDataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out _pDataOUT);
                 pDataOUT = _pDataOUT;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -431,11 +429,7 @@ namespace KBpProraBD
         {
             try
             {
-                object[] pDataIN_ = (object[])pDataIN;
-
-                var result = com.GenerarRMT(pDataIN_);
-
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -460,8 +454,7 @@ namespace KBpProraBD
         {
             try
             {
-                object[] pDataIN_ = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN_);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -485,9 +478,8 @@ namespace KBpProraBD
         {
             try
             {
-                object[] pDataIN_ = (object[])pDataIN;
                 object[] _pDataOUT;
-                var result = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out _pDataOUT, out pStError);
                 pDataOUT = _pDataOUT;
                 return result;
             }
@@ -497,21 +489,17 @@ namespace KBpProraBD
             }
             catch (System.ServiceModel.CommunicationException)
             {
-                // The input is cast again because the copy made inside the try block is out of
-                // scope here.
                 InicializaServer();
-                object[] pDataIN_ = (object[])pDataIN;
                 object[] _pDataOUT;
-                var result = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out _pDataOUT, out pStError);
                 pDataOUT = _pDataOUT;
                 return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] pDataIN_ = (object[])pDataIN;
                 object[] _pDataOUT;
-                var result = com.EjecutarSQL(pDataIN_, out _pDataOUT, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out _pDataOUT, out pStError);
                 pDataOUT = _pDataOUT;
                 return result;
             }
